@@ -1,4 +1,3 @@
-using Capture.DNET2.Channel;
 using Capture.DNET2;
 
 namespace Capture.Silverlight

@@ -396,7 +396,12 @@ namespace Capture.Silverlight
                   }
                   else
                   {
-                     process.WaitForExit();
+                     // Polled, since under Mono WaitForExit returns at once for a process that
+                     // is not a child of this one.
+                     while (!process.HasExited)
+                     {
+                        Thread.Sleep(100);
+                     }
                      mainAppExitedEvent.Set();
                   }
                }

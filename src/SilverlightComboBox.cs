@@ -339,7 +339,7 @@ namespace Capture.Silverlight {
 				numberOfItems = itemIndex;
 				if (listBoxVisible && listboxScreenRect.Width > 0 && listboxScreenRect.Height > 0) {
 					// Attach the list scrollbars
-					SilverlightElement.ScrollBarPair spb = CaptureScrollBarsByScrollPattern(GetScrollPattern(), listboxScreenRect, IsEnabled);
+					ScrollBarPair spb = CaptureScrollBarsByScrollPattern(GetScrollPattern(), listboxScreenRect, IsEnabled);
 
 					bool listBoxHasScrollBars = false;
 					if (spb.VScrollBarInfo != null) {

@@ -377,7 +377,7 @@ namespace Capture.Silverlight
 			return reparentedChildren;
 		}
 
-		protected IEnumerable<SilverlightElement> AdoptGrandChildrenOfAllChildrenByType(IEnumerable<Type> childTypes)
+		protected IEnumerable<SilverlightElement> AdoptGrandChildrenOfAllChildrenByType(params IEnumerable<Type> childTypes)
 		{
 			Predicate<SilverlightElement> shouldApplyFn = childSilverlightElement =>
 			{
@@ -399,7 +399,7 @@ namespace Capture.Silverlight
 			return reparentedChildren;
 		}
 
-		protected IEnumerable<SilverlightElement> AdoptGrandChildrenOfAllChildrenByArchetype(IEnumerable<string> archetypes)
+		protected IEnumerable<SilverlightElement> AdoptGrandChildrenOfAllChildrenByArchetype(params IEnumerable<string> archetypes)
 		{
 			Predicate<SilverlightElement> shouldApplyFn = childSilverlightElement =>
 			{

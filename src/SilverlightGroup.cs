@@ -169,7 +169,7 @@ namespace Capture.Silverlight
                 return 0;
             }
 
-            public override int CollectInformation(nint captureConfigHandle)
+            public override int CollectInformation(System.IntPtr captureConfigHandle)
             {
                 Rectangle collectiveScreenRelativeRectangle = Rectangle.Empty;
                 CapturedProperty property;

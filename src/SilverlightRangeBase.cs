@@ -31,7 +31,7 @@ namespace Capture.Silverlight
             }
         }
 
-        public override int CollectInformation(nint captureConfigHandle)
+        public override int CollectInformation(System.IntPtr captureConfigHandle)
         {
             int errorCode = base.CollectInformation(captureConfigHandle);
 
