@@ -18,28 +18,42 @@ namespace Capture.Silverlight.Tests
     internal static class Host
     {
         public const long SilverlightWindow = 102;
+        public const string DefaultAttributes = "ClassName='MicrosoftSilverlight' Name='Silverlight Control' HasFocus='true'";
 
         /// <summary>
         /// A browser window holding an Internet Explorer server window that shows a page, holding
         /// the Silverlight window with the given content.
         /// </summary>
-        public static string Desktop(string content, string silverlightAttributes = "")
+        public static string Desktop(string content, string silverlightAttributes = DefaultAttributes)
         {
             return "<Desktop><Window Handle='100' ClassName='IEFrame' ProcessId='" + Process.GetCurrentProcess().Id + "' BoundingRectangle='0,0,1024,768'>" +
                 "<Window Handle='101' ClassName='Internet Explorer_Server'><ValuePattern Value='http://localhost/app.html' />" +
-                "<Window Handle='102' ClassName='MicrosoftSilverlight' ControlType='Window' Name='Silverlight Control' HasFocus='true' BoundingRectangle='0,0,800,600' " +
+                "<Window Handle='102' ControlType='Window' BoundingRectangle='0,0,800,600' " +
                 silverlightAttributes + ">" + content + "</Window></Window></Window></Desktop>";
         }
 
         /// <summary>
         /// Loads a desktop around the content and captures the Silverlight window.
         /// </summary>
-        public static CaptureElement Load(string content, string silverlightAttributes = "")
+        public static CaptureElement Load(string content, string silverlightAttributes = DefaultAttributes)
         {
-            System.Windows.Automation.Desktop.LoadXml(Desktop(content, silverlightAttributes));
+            LoadDesktop(Desktop(content, silverlightAttributes));
+            return Capture();
+        }
+
+        /// <summary>
+        /// Captures the loaded desktop's Silverlight window with no commands.
+        /// </summary>
+        public static CaptureElement Capture(long handle = SilverlightWindow)
+        {
             CaptureElement root;
-            Assert.Equal(new[] { 0 }, Capture(new CaptureConfiguration(), out root));
+            Assert.Equal(new[] { 0 }, Capture(new CaptureConfiguration(), out root, handle));
             return root;
+        }
+
+        public static void LoadDesktop(string xml)
+        {
+            System.Windows.Automation.Desktop.LoadXml(xml);
         }
 
         /// <summary>
