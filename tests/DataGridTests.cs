@@ -31,7 +31,7 @@ namespace Capture.Silverlight.Tests
             "<Element ControlType='Group' Name='Stationery' BoundingRectangle='0,60,383,40'><GridPattern />" +
             "<Element ControlType='Button' ClassName='ToggleButton' AutomationId='ExpanderButton' BoundingRectangle='0,60,10,10'><TogglePattern /></Element>" +
             Row("Grouped", 80, Cell("Clip", 0, 0, 10, 80)) + "</Element>" +
-            Row("Row3", 300, Cell("Tape", 2, 0, 10, 300) + Cell("1", 2, 1, 110, 300)) +
+            Row("Row3", 300, Cell("", 2, 0, 10, 300).Replace("</Element>", "<Element ControlType='Text' Name='Tape' /></Element>") + Cell("1", 2, 1, 110, 300)) +
             "</Element></Element>";
 
         private static IEnumerable<object> Values(CaptureElement element, string property)
@@ -56,7 +56,10 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(1, Host.Value(quantity, "Column Index"));
             Assert.Equal("Qty", Host.Value(quantity, "Column Header Text"));
             Assert.Equal(true, Host.Value(quantity, "Is Showing"));
-            Assert.Equal(false, Host.Value(Host.Find(grid, "Tape"), "Is Showing"));
+            CaptureElement unnamed = Host.Child(Host.Find(grid, "Row3"), 0);
+            Assert.Equal("Tape", Host.Value(unnamed, "Text"));
+            Assert.Empty(unnamed.Children);
+            Assert.Equal(false, Host.Value(unnamed, "Is Showing"));
             Assert.Equal(grid.ControlID, Host.Value(quantity, "Top Most Grid"));
             Assert.Equal("5", Host.Value(grid, "Text"));
             Assert.Equal(1, Host.Value(grid, "Current Row"));

@@ -19,6 +19,15 @@ namespace Capture.Silverlight.Tests
             return Process.Start(startInfo);
         }
 
+        private static int RunToEnd(string arguments)
+        {
+            using (Process helper = StartHelper(arguments))
+            {
+                Assert.True(helper.WaitForExit(20000));
+                return helper.ExitCode;
+            }
+        }
+
         private static AutoResetEvent CreateEvent(string name)
         {
             AutoResetEvent waitHandle = new AutoResetEvent(false);
@@ -48,11 +57,7 @@ namespace Capture.Silverlight.Tests
         public void StopSignalsTheRunningServersStopEvent()
         {
             AutoResetEvent stop = CreateEvent("SilverlightCaptureStopProcessingEvent");
-            using (Process helper = StartHelper("STOP"))
-            {
-                Assert.True(helper.WaitForExit(20000));
-                Assert.Equal(0, helper.ExitCode);
-            }
+            Assert.Equal(0, RunToEnd("STOP"));
             Assert.True(stop.WaitOne(5000));
         }
 
@@ -60,11 +65,7 @@ namespace Capture.Silverlight.Tests
         public void NonNumericProcessIdEndsWithAnErrorBeforeSignalling()
         {
             AutoResetEvent started = CreateEvent("HelperProgramTestsNotStarted");
-            using (Process helper = StartHelper("main HelperProgramTestsNotStarted"))
-            {
-                Assert.True(helper.WaitForExit(20000));
-                Assert.NotEqual(0, helper.ExitCode);
-            }
+            Assert.NotEqual(0, RunToEnd("main HelperProgramTestsNotStarted"));
             Assert.False(started.WaitOne(500));
         }
     }
