@@ -407,11 +407,10 @@ namespace System.Windows.Automation
             /// </summary>
             public AutomationElement[] GetColumnHeaders()
             {
-                return pattern.Element.Read().Descendants()
-                    .Where(node => Desktop.IsElementNode(node) && Described.Get(node, "ControlType", string.Empty) == "Header")
-                    .SelectMany(Desktop.ChildrenOf)
-                    .Where(node => Described.Get(node, "ControlType", string.Empty) == "HeaderItem")
-                    .Select(AutomationElement.Wrap).ToArray();
+                Condition header = new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.Header);
+                Condition headerItem = new PropertyCondition(AutomationElement.ControlTypeProperty, ControlType.HeaderItem);
+                return pattern.Element.FindAll(TreeScope.Descendants, header).Cast<AutomationElement>()
+                    .SelectMany(element => element.FindAll(TreeScope.Children, headerItem).Cast<AutomationElement>()).ToArray();
             }
         }
     }
