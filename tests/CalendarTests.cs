@@ -15,7 +15,7 @@ namespace Capture.Silverlight.Tests
 
         private static string Day(int day, string focused = "false")
         {
-            return Button(string.Empty, "CalendarDayButton", new DateTime(2026, 3, day).ToString("dddd, MMMM dd, yyyy"), "<SelectionItemPattern />")
+            return Button(string.Empty, "CalendarDayButton", LongName(day), "<SelectionItemPattern />")
                 .Replace("<Element ", "<Element HasKeyboardFocus='" + focused + "' ");
         }
 
@@ -24,7 +24,7 @@ namespace Capture.Silverlight.Tests
         /// </summary>
         private static string Calendar(int namedDay, string days, bool nextButton = true)
         {
-            return "<Element ControlType='Calendar' ClassName='Calendar' AutomationId='cal' Name='" + new DateTime(2026, 3, namedDay).ToString("dddd, MMMM dd, yyyy") + "'>" +
+            return "<Element ControlType='Calendar' ClassName='Calendar' AutomationId='cal' Name='" + LongName(namedDay) + "'>" +
                 "<MultipleViewPattern CurrentView='0' /><SelectionPattern CanSelectMultiple='true' />" +
                 Button("PreviousButton", "Button", "Previous") + Button("HeaderButton", "Button", "2020 - 2029") +
                 (nextButton ? Button("NextButton", "Button", "Next") : string.Empty) +
@@ -52,6 +52,11 @@ namespace Capture.Silverlight.Tests
             return ((SelectionItemPattern)pattern).Current.IsSelected;
         }
 
+        private static string LongName(int day)
+        {
+            return new DateTime(2026, 3, day).ToString("dddd, MMMM dd, yyyy");
+        }
+
         private static string Short(int day)
         {
             return new DateTime(2026, 3, day).ToShortDateString();
@@ -77,7 +82,7 @@ namespace Capture.Silverlight.Tests
         {
             CaptureElement root;
             Assert.Equal(results, Host.Command(Host.Load(Calendar(namedDay, Day(1) + Day(2))), out root, "cal", "SetDate", "2026-03-02"));
-            Assert.True(IsSelected(new DateTime(2026, 3, 2).ToString("dddd, MMMM dd, yyyy")));
+            Assert.True(IsSelected(LongName(2)));
         }
 
         [Fact]
@@ -89,7 +94,7 @@ namespace Capture.Silverlight.Tests
             CaptureElement calendar = Host.Child(root, 0);
             Assert.Equal(Short(1), Host.Value(calendar, "Start Date"));
             Assert.Equal(Short(3), Host.Value(calendar, "End Date"));
-            Assert.False(IsSelected(new DateTime(2026, 3, 4).ToString("dddd, MMMM dd, yyyy")));
+            Assert.False(IsSelected(LongName(4)));
         }
 
         [Fact]
@@ -97,7 +102,7 @@ namespace Capture.Silverlight.Tests
         {
             CaptureElement first = Host.Load(Calendar(2, Day(3) + Day(2))), root;
             Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "cal", "SetDateRange", "2026-03-02;2026-03-03"));
-            Assert.True(IsSelected(new DateTime(2026, 3, 3).ToString("dddd, MMMM dd, yyyy")));
+            Assert.True(IsSelected(LongName(3)));
 
             first = Host.Load(Calendar(2, Day(3) + Day(2), nextButton: false));
             Assert.Equal(new[] { -305 }, Host.Command(first, out root, "cal", "SetDateRange", "2026-03-02;2026-03-03"));
@@ -140,7 +145,7 @@ namespace Capture.Silverlight.Tests
             CaptureElement root;
             Assert.Equal(new[] { ErrorCodes.ERROR_WPF_CONTROL_COMMANDS_RESOLUTION_FINISHED, 0 }, Host.Capture(configuration, out root));
             Assert.Equal("NoOp", configuration.Commands[0].Name);
-            Assert.True(IsSelected(new DateTime(2026, 3, 2).ToString("dddd, MMMM dd, yyyy")));
+            Assert.True(IsSelected(LongName(2)));
             Assert.Equal(true, Host.Value(Host.Child(root, 0), "Focused"));
         }
 

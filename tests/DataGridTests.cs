@@ -34,11 +34,6 @@ namespace Capture.Silverlight.Tests
             Row("Row3", 300, Cell("", 2, 0, 10, 300).Replace("</Element>", "<Element ControlType='Text' Name='Tape' /></Element>") + Cell("1", 2, 1, 110, 300)) +
             "</Element></Element>";
 
-        private static IEnumerable<object> Values(CaptureElement element, string property)
-        {
-            return element.Children.Cast<CaptureElement>().Select(child => Host.Value(child, property));
-        }
-
         [Fact]
         public void CapturesTheGridWithItsHeadersRowsAndCells()
         {
@@ -46,8 +41,8 @@ namespace Capture.Silverlight.Tests
 
             Assert.Equal("Grid", grid.GetArchetype());
             Assert.Equal(new[] { "GridHeaderItem", "GridHeaderItem", "GridRow", "GridRow", "GridRow", "GridRow" }, Host.Archetypes(grid));
-            Assert.Equal(new object[] { 0, 1, null, null, null, null }, Values(grid, "Column Index"));
-            Assert.Equal(new object[] { null, null, 0, 1, 2, 3 }, Values(grid, "Row Index"));
+            Assert.Equal(new object[] { 0, 1, null, null, null, null }, Host.ChildValues(grid, "Column Index"));
+            Assert.Equal(new object[] { null, null, 0, 1, 2, 3 }, Host.ChildValues(grid, "Row Index"));
             CaptureElement row1 = Host.Find(grid, "Row1");
             Assert.Equal(new[] { "GridLeftHeaderItem", "GridCell", "GridCell" }, Host.Archetypes(row1));
             Assert.Equal(0, Host.Value(Host.Child(row1, 0), "Row Index"));

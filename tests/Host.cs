@@ -114,6 +114,14 @@ namespace Capture.Silverlight.Tests
             return element.Children.Cast<CaptureElement>().Select(child => child.GetArchetype()).ToArray();
         }
 
+        /// <summary>
+        /// A property of each child, null where a child has none.
+        /// </summary>
+        public static object[] ChildValues(CaptureElement element, string property)
+        {
+            return element.Children.Cast<CaptureElement>().Select(child => Value(child, property)).ToArray();
+        }
+
         public static object Value(CaptureElement element, string property)
         {
             CapturedProperty captured = element.GetProperty(property);

@@ -39,7 +39,7 @@ namespace Capture.Silverlight.Tests
             Assert.Equal("Green", Host.Value(combo, "Text"));
             Assert.Equal(false, Host.Value(combo, "Editable"));
             Assert.Equal(true, Host.Value(combo, "ListBox Visible"));
-            Assert.Equal(new object[] { 0, 1, 2 }, combo.Children.Cast<CaptureElement>().Select(item => Host.Value(item, "Index")));
+            Assert.Equal(new object[] { 0, 1, 2 }, Host.ChildValues(combo, "Index"));
             Assert.Equal(1, Host.Value(combo, "Selected Index"));
             Assert.Equal(3, Host.Value(combo, "Number of Items"));
             Assert.Equal(new Rectangle(100, 370, 167, 30), Host.Value(combo, "ListBox Rectangle"));
@@ -91,7 +91,7 @@ namespace Capture.Silverlight.Tests
             CaptureElement list = Host.Find(Host.Load(ListBox), "Fruit");
 
             Assert.Equal("ListBox", list.GetArchetype());
-            Assert.Equal(new object[] { 0, 1, 2 }, list.Children.Cast<CaptureElement>().Select(item => Host.Value(item, "Index")));
+            Assert.Equal(new object[] { 0, 1, 2 }, Host.ChildValues(list, "Index"));
             Assert.Equal("Banana", Host.Value(Host.Child(list, 1), "Text"));
             Assert.Equal(3, Host.Value(list, "Number of Items"));
             Assert.Equal(true, Host.Value(list, "Multiple Selections"));
@@ -106,7 +106,7 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new[] { -521, 0 }, Host.Command(Host.Load(ListBox), out root, "Fruit", "Text", "Banana", "Fruit", "Index", 2, "Fruit", "Select", null));
 
             CaptureElement list = Host.Find(root, "Fruit");
-            Assert.Equal(new object[] { false, true, true }, list.Children.Cast<CaptureElement>().Select(item => Host.Value(item, "Selected")));
+            Assert.Equal(new object[] { false, true, true }, Host.ChildValues(list, "Selected"));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Capture.Silverlight.Tests
 
             Assert.Equal(new[] { "TreeItem", "TreeItem", "TreeItem", "TreeItem" }, Host.Archetypes(tree));
             CaptureElement[] items = tree.Children.Cast<CaptureElement>().ToArray();
-            Assert.Equal(new object[] { "C:", "C:/a\\/b", "C:/Users\\\\Me", "D:" }, items.Select(item => Host.Value(item, "Item Path")));
+            Assert.Equal(new object[] { "C:", "C:/a\\/b", "C:/Users\\\\Me", "D:" }, Host.ChildValues(tree, "Item Path"));
             Assert.Equal("Users\\Me", Host.Value(items[2], "Text"));
             Assert.Empty(items[2].Children);
             Assert.Equal(new Rectangle(0, 0, 200, 20), Host.Value(items[0], "Screen Relative Rectangle"));
