@@ -424,7 +424,7 @@ namespace Capture.Silverlight
                     var searchString = commandValue.ToString();
                     var immediateChildren = new List<SilverlightElement>( currentGridElement.FindAllChildren( ( SilverlightElement se ) =>
                     {
-                        return se.GetArchetype() == "Grid";
+                        return se.GetArchetype() == "GridRow";
                     }
                     ) );
 

@@ -271,6 +271,7 @@ namespace Capture.Silverlight
                                 {
                                     var stringToSet = dateToSet.ToString( dateFormat );
                                     valuePattern.SetValue( stringToSet );
+                                    returnCode = Capture.DNET2.ErrorCodes.ERROR_WPF_CONTROL_COMMANDS_RESOLUTION_FINISHED;
                                 }
                             }
                         }

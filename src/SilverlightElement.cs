@@ -864,23 +864,23 @@ namespace Capture.Silverlight
 						rangeAreaWidth = 0;
 					}
 
-					int rangeWidthBeforeThumbStart = 0;
-
-					if (!isMinScroll)
-					{
-						rangeWidthBeforeThumbStart = (int)(horizontalScrollPercent / 100 * rangeAreaWidth);
-					}
-
-					hsbm.PageUpLeftRegionRectangle = System.Drawing.Rectangle.FromLTRB(hsbm.TopLeftArrowRectangle.Right, hsbm.ScrollBarRectangle.Top, hsbm.TopLeftArrowRectangle.Right + rangeWidthBeforeThumbStart, hsbm.ScrollBarRectangle.Bottom);
-					hsbm.PageUpLeftRegionVisible = hsbm.ScrollBarVisible && rangeWidthBeforeThumbStart > 0;
-					hsbm.PageUpLeftRegionEnabled = hsbm.ScrollBarEnabled;
-
 					int thumbWidth = (int)(horizontalViewSize / 100 * rangeAreaWidth);
 
 					if (thumbWidth < 0)
 					{
 						thumbWidth = 0;
 					}
+
+					int rangeWidthBeforeThumbStart = 0;
+
+					if (!isMinScroll)
+					{
+						rangeWidthBeforeThumbStart = (int)(horizontalScrollPercent / 100 * (rangeAreaWidth - thumbWidth));
+					}
+
+					hsbm.PageUpLeftRegionRectangle = System.Drawing.Rectangle.FromLTRB(hsbm.TopLeftArrowRectangle.Right, hsbm.ScrollBarRectangle.Top, hsbm.TopLeftArrowRectangle.Right + rangeWidthBeforeThumbStart, hsbm.ScrollBarRectangle.Bottom);
+					hsbm.PageUpLeftRegionVisible = hsbm.ScrollBarVisible && rangeWidthBeforeThumbStart > 0;
+					hsbm.PageUpLeftRegionEnabled = hsbm.ScrollBarEnabled;
 
 					hsbm.ThumbRectangle = System.Drawing.Rectangle.FromLTRB(hsbm.PageUpLeftRegionRectangle.Right, hsbm.ScrollBarRectangle.Top, hsbm.PageUpLeftRegionRectangle.Right + thumbWidth, hsbm.ScrollBarRectangle.Bottom);
 					hsbm.ThumbVisible = hsbm.ScrollBarVisible && thumbWidth > 0;

@@ -150,6 +150,19 @@ namespace Capture.Silverlight.Tests
         }
 
         [Fact]
+        public void SetDateTimeWithoutACalendarSetsTheValueInTheEditorsFormat()
+        {
+            CaptureElement first = Host.Load("<Element ControlType='ComboBox' LocalizedControlType='date picker' Name='When'><ValuePattern Value='' />" +
+                "<Element ControlType='Edit' IsKeyboardFocusable='true'><Element ControlType='Text' Name='&lt;M/d/yyyy HH:mm&gt;' /></Element></Element>"), root;
+
+            Assert.Equal(new[] { ErrorCodes.ERROR_WPF_CONTROL_COMMANDS_RESOLUTION_FINISHED, 0 }, Host.Command(first, out root, "When", "SetDateTime", "2015-11-20 09:05"));
+            object pattern;
+            AutomationElement.FromHandle(new IntPtr(Host.SilverlightWindow))
+                .FindFirst(TreeScope.Children, new PropertyCondition(AutomationElement.NameProperty, "When")).TryGetCurrentPattern(ValuePattern.Pattern, out pattern);
+            Assert.Equal(new DateTime(2015, 11, 20, 9, 5, 0).ToString("M/d/yyyy HH:mm"), ((ValuePattern)pattern).Current.Value);
+        }
+
+        [Fact]
         public void DatePickerCommandsRejectBadValuesAndSetTimeBecomesNoOp()
         {
             CaptureElement first = Host.Load(DatePicker("Pick a date")), root;

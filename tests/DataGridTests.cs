@@ -85,6 +85,7 @@ namespace Capture.Silverlight.Tests
             new object[] { "Pen", new object[] { "RowIndex", 0, "ColumnIndex", "Item" } },
             new object[] { "Qty", new object[] { "ColumnIndex", "Qty" } },
             new object[] { "first", new object[] { "RowIndex", 0, "Header", null } },
+            new object[] { "Row1", new object[] { "RowIndex", "first" } },
             new object[] { "Clip", new object[] { "RowIndex", 2, "GridIndex", 0, "RowIndex", 0, "ColumnIndex", 0 } },
         };
 

@@ -68,7 +68,9 @@ namespace Capture.Silverlight.Tests
         public void AScrollViewerLaysOutItsScrollBarsFromItsScrollPattern()
         {
             CaptureElement root = Host.Load("<Element ControlType='Pane' ClassName='ScrollViewer' BoundingRectangle='0,0,300,200'>" +
-                "<ScrollPattern VerticallyScrollable='true' VerticalScrollPercent='50' VerticalViewSize='25' /></Element>");
+                "<ScrollPattern VerticallyScrollable='true' VerticalScrollPercent='50' VerticalViewSize='25' /></Element>" +
+                "<Element ControlType='Pane' ClassName='ScrollViewer' BoundingRectangle='10,320,300,100'>" +
+                "<ScrollPattern HorizontallyScrollable='true' HorizontalScrollPercent='100' HorizontalViewSize='50' /></Element>");
 
             CaptureElement viewer = Host.Child(root, 0);
             Assert.Equal(new Rectangle(283, 0, 17, 200), Host.Value(viewer, "Vertical Scroll Bar Rectangle"));
@@ -76,6 +78,10 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new Rectangle(283, 79, 17, 41), Host.Value(viewer, "Vertical Scroll Thumb Rectangle"));
             Assert.Equal(false, Host.Value(viewer, "Has Horizontal Scroll Bar"));
             Assert.Equal(new Rectangle(0, 0, 283, 200), Host.Value(viewer, "Screen Relative Client Rectangle"));
+
+            CaptureElement wide = Host.Child(root, 1);
+            Assert.Equal(new Rectangle(160, 403, 133, 17), Host.Value(wide, "Horizontal Scroll Thumb Rectangle"));
+            Assert.Equal(new Rectangle(293, 403, 0, 17), Host.Value(wide, "Horizontal Scroll Page Down Right Rectangle"));
         }
     }
 }
