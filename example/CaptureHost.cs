@@ -74,7 +74,7 @@ namespace CaptureHost
         /// </summary>
         private static bool IsControlId(string argument)
         {
-            return Regex.IsMatch(argument, @"^\d+:\d+( \d+)*$");
+            return Regex.IsMatch(argument, @"^\d+:\d+( \d+)+$");
         }
     }
 }

@@ -122,6 +122,14 @@ namespace System.Windows.Automation
         }
     }
 
+    public class ElementNotEnabledException : InvalidOperationException
+    {
+        public ElementNotEnabledException()
+            : base("The element is not enabled.")
+        {
+        }
+    }
+
     public class NoClickablePointException : SystemException
     {
     }

@@ -48,6 +48,17 @@ namespace System.Windows.Automation
             return Described.Get(state, name, fallback);
         }
 
+        /// <summary>
+        /// UI Automation refuses to act on a disabled element.
+        /// </summary>
+        internal void RequireEnabled()
+        {
+            if (!Element.Current.IsEnabled)
+            {
+                throw new ElementNotEnabledException();
+            }
+        }
+
         internal void Set(string name, object value)
         {
             Element.Read();
@@ -63,10 +74,7 @@ namespace System.Windows.Automation
 
         public void Invoke()
         {
-            if (!Element.Current.IsEnabled)
-            {
-                throw new InvalidOperationException("The element is not enabled.");
-            }
+            RequireEnabled();
         }
     }
 
@@ -80,6 +88,7 @@ namespace System.Windows.Automation
 
         public void Toggle()
         {
+            RequireEnabled();
             Set("ToggleState", Current.ToggleState == ToggleState.Off ? ToggleState.On : ToggleState.Off);
         }
 
@@ -101,6 +110,7 @@ namespace System.Windows.Automation
 
         public void SetValue(string value)
         {
+            RequireEnabled();
             if (Current.IsReadOnly)
             {
                 throw new InvalidOperationException("The value is read-only.");
@@ -127,6 +137,7 @@ namespace System.Windows.Automation
 
         public void SetValue(double value)
         {
+            RequireEnabled();
             if (Get("IsReadOnly", false))
             {
                 throw new InvalidOperationException("The value is read-only.");
@@ -165,20 +176,46 @@ namespace System.Windows.Automation
             get { return Element.Read().Ancestors().FirstOrDefault(node => node.Element("SelectionPattern") != null); }
         }
 
+        /// <summary>
+        /// Selects this item alone among the items of its container or, with no container, among its
+        /// sibling items (radio buttons in one panel are one group).
+        /// </summary>
         public void Select()
         {
-            if (Container != null)
+            RequireEnabled();
+            XElement container = Container;
+            IEnumerable<XElement> group = container != null ? SelectionPattern.ItemsOf(container) :
+                Desktop.ChildrenOf(Element.Node.Parent).Where(sibling => sibling.Element("SelectionItemPattern") != null);
+            foreach (XElement item in group)
             {
-                foreach (XElement item in SelectionPattern.ItemsOf(Container))
-                {
-                    Described.Set(item.Element("SelectionItemPattern"), "IsSelected", false);
-                }
+                Described.Set(item.Element("SelectionItemPattern"), "IsSelected", false);
             }
             Set("IsSelected", true);
+            NameCalendarAfterDay();
+        }
+
+        /// <summary>
+        /// Silverlight names a calendar, and the date picker holding it, after its selected date.
+        /// </summary>
+        private void NameCalendarAfterDay()
+        {
+            XElement calendar = Element.Node.Ancestors().FirstOrDefault(node => AutomationElement.Wrap(node).Current.ControlType == ControlType.Calendar);
+            DateTime date;
+            if (calendar == null || !DateTime.TryParse(Element.Current.Name, out date))
+            {
+                return;
+            }
+            Described.Set(calendar, "Name", date.ToShortDateString());
+            XElement picker = calendar.Ancestors().FirstOrDefault(node => AutomationElement.Wrap(node).Current.ClassName == "DatePicker");
+            if (picker != null)
+            {
+                Described.Set(picker, "Name", date.ToShortDateString());
+            }
         }
 
         public void AddToSelection()
         {
+            RequireEnabled();
             XElement container = Container;
             if (container != null && !Described.Get(container.Element("SelectionPattern"), "CanSelectMultiple", false) &&
                 SelectionPattern.SelectedOf(container).Any(item => item != Element.Node))

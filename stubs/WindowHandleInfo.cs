@@ -31,7 +31,12 @@ namespace Capture.DNET2
 
         public uint ProcessId
         {
-            get { return Get("ProcessId", 0u); }
+            get
+            {
+                // A child window belongs to the process of the nearest window around it that names one.
+                XElement owner = window == null ? null : window.AncestorsAndSelf("Window").FirstOrDefault(node => node.Attribute("ProcessId") != null);
+                return owner == null ? 0u : Described.Get(owner, "ProcessId", 0u);
+            }
         }
 
         public bool HasFocus

@@ -10,7 +10,7 @@ namespace Capture.Silverlight.Tests
             "<Element ControlType='Button' ClassName='Button' Name='Save' IsEnabled='{0}'><InvokePattern /></Element>" +
             "<Element ControlType='Button' ClassName='Button' AutomationId='labelled'><InvokePattern />" +
             "<Element ControlType='Text' Name='Save ' /><Element ControlType='Text' Name='all' /></Element>" +
-            "<Element ControlType='CheckBox' Name='Remember'><TogglePattern ToggleState='Indeterminate' /></Element>" +
+            "<Element ControlType='CheckBox' Name='Remember' IsEnabled='{0}'><TogglePattern ToggleState='Indeterminate' /></Element>" +
             "<Element ControlType='Button' ClassName='ToggleButton' Name='Bold'><TogglePattern ToggleState='On' /></Element>" +
             "<Element ControlType='RadioButton' Name='Large'><SelectionItemPattern IsSelected='false' /></Element>" +
             "<Element ControlType='Hyperlink' Name='Home'><InvokePattern /></Element>" +
@@ -81,6 +81,7 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new[] { -327 }, Host.Command(first, out root, "Inert", "Click", null));
             Assert.Equal(new[] { -327 }, Host.Command(first, out root, "Save", "Click", null));
             Assert.Equal(new[] { -328 }, Host.Command(first, out root, "Save", "Set", null));
+            Assert.Equal(new[] { -328 }, Host.Command(first, out root, "Remember", "Set", null));
             Assert.Equal(new[] { -329 }, Host.Command(first, out root, "Large", "Clear", null));
         }
     }

@@ -75,14 +75,15 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new[] { "SetDate", "SetDateRange" }, calendar.SupportedControlCommands);
         }
 
-        [Theory]
-        [InlineData(2, new[] { -521, 0 })]
-        [InlineData(1, new[] { -302 })]
-        public void SetDateSelectsTheDayAndChecksTheCalendarsName(int namedDay, int[] results)
+        [Fact]
+        public void SetDateSelectsAShownDayAndChecksTheCalendarsName()
         {
-            CaptureElement root;
-            Assert.Equal(results, Host.Command(Host.Load(Calendar(namedDay, Day(1) + Day(2))), out root, "cal", "SetDate", "2026-03-02"));
+            CaptureElement first = Host.Load(Calendar(1, Day(1) + Day(2))), root;
+            Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "cal", "SetDate", "2026-03-02"));
             Assert.True(IsSelected(LongName(2)));
+            Assert.Equal(Short(2), Host.Value(Host.Child(root, 0), "Date"));
+
+            Assert.Equal(new[] { -302 }, Host.Command(first, out root, "cal", "SetDate", "2026-03-05"));
         }
 
         [Fact]
@@ -146,6 +147,7 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new[] { ErrorCodes.ERROR_WPF_CONTROL_COMMANDS_RESOLUTION_FINISHED, 0 }, Host.Capture(configuration, out root));
             Assert.Equal("NoOp", configuration.Commands[0].Name);
             Assert.True(IsSelected(LongName(2)));
+            Assert.Equal(Short(2), Host.Value(Host.Child(root, 0), "Date"));
             Assert.Equal(true, Host.Value(Host.Child(root, 0), "Focused"));
         }
 

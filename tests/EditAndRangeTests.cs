@@ -97,11 +97,14 @@ namespace Capture.Silverlight.Tests
         [Theory]
         [InlineData("Count")]
         [InlineData("Level")]
-        public void SetValueRejectsWhatIsNotANumberOrOutOfRange(string name)
+        public void SetValueRejectsWhatIsNotANumberOrOutOfRangeOrADisabledControl(string name)
         {
             CaptureElement first = Host.Load(Ranges), root;
             Assert.Equal(new[] { -315 }, Host.Command(first, out root, name, "SetValue", "seven"));
             Assert.Equal(new[] { -313 }, Host.Command(first, out root, name, "SetValue", 20));
+
+            first = Host.Load(Ranges.Replace("Name='" + name + "'", "Name='" + name + "' IsEnabled='false'"));
+            Assert.Equal(new[] { -314 }, Host.Command(first, out root, name, "SetValue", 7));
         }
     }
 }
