@@ -205,11 +205,12 @@ namespace System.Windows.Automation
             {
                 return;
             }
-            Described.Set(calendar, "Name", date.ToShortDateString());
+            string name = date.ToShortDateString();
+            Described.Set(calendar, "Name", name);
             XElement picker = calendar.Ancestors().FirstOrDefault(node => AutomationElement.Wrap(node).Current.ClassName == "DatePicker");
             if (picker != null)
             {
-                Described.Set(picker, "Name", date.ToShortDateString());
+                Described.Set(picker, "Name", name);
             }
         }
 
