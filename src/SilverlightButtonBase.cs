@@ -238,7 +238,7 @@ namespace Capture.Silverlight
                 if (hResult == 0)
                 {
                     CaptureConfiguration.UpdateControlCommand(captureConfigHandle, commandInfo,
-                                            "NoOp", "Set", "STRING");
+                                            "NoOp", commandInfo.Name, "STRING");
                     hResult = -521;
                 }
             }

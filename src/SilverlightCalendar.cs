@@ -306,7 +306,7 @@ namespace Capture.Silverlight
                                  string currentDateText = element.Current.Name;
                                  DateTime selectedDate = DateTime.Parse(currentDateText);
 
-                                 if (selectedDate.Month == endDateToSet.Month && selectedDate.Day == endDateToSet.Day)
+                                 if (selectedDate.Year == endDateToSet.Year && selectedDate.Month == endDateToSet.Month && selectedDate.Day == endDateToSet.Day)
                                  {
                                     rangeMatches = true;
                                     break;
@@ -587,7 +587,7 @@ namespace Capture.Silverlight
          // We need to get into the day-level selection view for this to work.  (Go one more level deep in the tree.)
          multipleViewPattern.SetCurrentView(0);
 
-         string dateString1 = dateToSet.ToString("dddd, MMMM dd, yyyy");
+         string dateString1 = dateToSet.ToString("dddd, MMMM d, yyyy");
          string dateString2 = dateToSet.Day.ToString();
 
          // Look for buttons with either of the above formats for the date we want to select.

@@ -96,16 +96,16 @@ namespace Capture.Silverlight {
 					foreach (ControlCommandInfo cci in controlCommands) {
 						if (cci.Name == "Select") {		// Select by text or item index
 							try {
-								if (commandValue is string) {
+								if (commandValue is string && !readOnly) {
 									valuePattern.SetValue(commandValue.ToString());
 									handled = true;
-								} else if (commandValue is int) {
-									int itemIndex = (int) commandValue;
+								} else if (commandValue is int || commandValue is string) {	// A read-only ComboBox selects the item of that text
+									int itemIndex = commandValue is int ? (int) commandValue : -1;
 									AutomationElement target = null;
 									int itemCount = 0;
 									foreach (AutomationElement ae in ElementInfo.AutomationElementChildren) {
 										if (ae.Current.ControlType == ControlType.ListItem) {
-											if (itemIndex == itemCount) {
+											if (itemIndex == itemCount || ae.Current.Name.Equals(commandValue)) {
 												target = ae;
 												break;
 											}

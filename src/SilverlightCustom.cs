@@ -35,6 +35,7 @@ namespace Capture.Silverlight {
 						}
 					}
 					text = builder.ToString();
+					RemoveProperty("Text");
 					AddProperty("Text", false, text);
 				}
 			}

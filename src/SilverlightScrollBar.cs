@@ -137,7 +137,7 @@ namespace Capture.Silverlight
                     int maxRange = 0;
                     int minRange = 0;
                     int pageSize = 0;
-                    if (this.maxValue <= 1.0f && this.minValue >= -double.Epsilon)
+                    if (this.maxValue > 0 && this.maxValue <= 1.0f && this.minValue >= -double.Epsilon)
                     {
                         minRange = 0;
                         maxRange = 100;

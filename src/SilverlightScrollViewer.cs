@@ -51,9 +51,9 @@ namespace Capture.Silverlight
             if (result == DNET2.ErrorCodes.CAPTURE_ERROR_NONE)
             {
                 // due to the curious nature of clipping scroll bars Capture Control,
-                //  if the area is below 0 in width or height, clipping parent must be manually
+                //  if the area is 0 or below in width or height, clipping parent must be manually
                 //  set to this silverlight element.
-                if (this.ScreenRelativeRectangle.IsEmpty)
+                if (this.ScreenRelativeRectangle.Width <= 0 || this.ScreenRelativeRectangle.Height <= 0)
                 {
                     // This was manual fixup, no choice but to have to manually fix
                     // after the post filter was run.  Works, but hacky we will not

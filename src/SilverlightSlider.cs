@@ -69,7 +69,7 @@ namespace Capture.Silverlight
                         if (commandInfo.Name == Capture.DNET2.Semantics.SetValue)
                         {
                             object value = commandInfo.Value;
-                            string valueStr = value.ToString ();
+                            string valueStr = Convert.ToString (value);
 
                             double valueToSet = -1;
                             try

@@ -496,9 +496,11 @@ namespace Capture.Silverlight
         private static AutomationElement AutomationElementFromWindowHandle(IntPtr windowHandle)
         {
             AutomationElement rootAutomationElement = null;
+            Exception fromHandleException = null;
 
-            // The lambda writes the captured local. After a successful Join the caller reads the
-            // value the thread set, or null if the element was unavailable.
+            // The lambda writes the captured locals. After a successful Join the caller reads the
+            // value the thread set, or null if the element was unavailable; any other exception is
+            // thrown again here, for GenerateSnapshot's handlers.
             ThreadStart startFromHandleThread = new ThreadStart(() =>
             {
                 try
@@ -507,6 +509,10 @@ namespace Capture.Silverlight
                 }
                 catch (ElementNotAvailableException ex)
                 { }
+                catch (Exception ex)
+                {
+                    fromHandleException = ex;
+                }
             });
 
             Thread threadStart = new Thread(startFromHandleThread);
@@ -521,6 +527,10 @@ namespace Capture.Silverlight
                 // handle the case if the automation framework is hung. If it times out we can't get the AutomationElement; so abort.
                 threadStart.Abort();
                 rootAutomationElement = null;
+            }
+            else if (fromHandleException != null)
+            {
+                throw fromHandleException;
             }
 
             return rootAutomationElement;

@@ -68,7 +68,11 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "Remember", "Set", null));
             Assert.Equal(true, Host.Value(Host.Find(root, "Remember"), "Checked"));
 
-            Assert.Equal(new[] { -521, -521, 0 }, Host.Command(first, out root, "Remember", "Clear", null, "Bold", "Clear", null));
+            CaptureConfiguration configuration = new CaptureConfiguration();
+            configuration.AddControlCommand(Host.Find(first, "Remember").ControlID, "Clear", null);
+            configuration.AddControlCommand(Host.Find(first, "Bold").ControlID, "Clear", null);
+            Assert.Equal(new[] { -521, -521, 0 }, Host.Capture(configuration, out root));
+            Assert.All(configuration.Commands, command => Assert.Equal("Clear", command.Value));
             Assert.Equal(false, Host.Value(Host.Find(root, "Remember"), "Checked"));
             Assert.Equal(false, Host.Value(Host.Find(root, "Bold"), "Checked"));
         }

@@ -54,7 +54,7 @@ namespace Capture.Silverlight.Tests
 
         private static string LongName(int day)
         {
-            return new DateTime(2026, 3, day).ToString("dddd, MMMM dd, yyyy");
+            return new DateTime(2026, 3, day).ToString("dddd, MMMM d, yyyy");
         }
 
         private static string Short(int day)
@@ -96,6 +96,8 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(Short(1), Host.Value(calendar, "Start Date"));
             Assert.Equal(Short(3), Host.Value(calendar, "End Date"));
             Assert.False(IsSelected(LongName(4)));
+
+            Assert.Equal(new[] { -305 }, Host.Command(Host.Load(Calendar(1, Day(1) + Day(2) + Day(3), nextButton: false)), out root, "cal", "SetDateRange", "2026-03-01;2027-03-03"));
         }
 
         [Fact]

@@ -20,7 +20,9 @@ namespace Capture.Silverlight.Tests
             Item("Red", "100,340,150,20", false) + Item("Green", "100,360,150,20", true) + Item("Blue", "100,380,150,20", false) + "</Element>" +
             "<Element ControlType='ComboBox' Name='Size' BoundingRectangle='300,10,150,24'><ValuePattern Value='Medium' />" +
             "<Element ControlType='Edit' Name='SizeText' BoundingRectangle='302,12,120,20'><ValuePattern Value='Medium' />" +
-            "<Element ControlType='Text' Name='Medium' /></Element>" + Item("Small", "0,0,0,0", false) + "</Element>";
+            "<Element ControlType='Text' Name='Medium' /></Element>" + Item("Small", "0,0,0,0", false) + "</Element>" +
+            "<Element ControlType='ComboBox' Name='Shape'><ValuePattern Value='Round' IsReadOnly='true' />" +
+            Item("Round", "0,0,0,0", true) + Item("Square", "0,0,0,0", false) + "</Element>";
 
         private const string ListBox =
             "<Element ControlType='List' Name='Fruit' BoundingRectangle='10,10,200,100'>" +
@@ -70,6 +72,9 @@ namespace Capture.Silverlight.Tests
 
             Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "Size", "Text", "Large", "Size", "Select", null));
             Assert.Equal("Large", Host.Value(Host.Find(root, "Size"), "Text"));
+
+            Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "Shape", "Text", "Square", "Shape", "Select", null));
+            Assert.Equal(1, Host.Value(Host.Find(root, "Shape"), "Selected Index"));
 
             Assert.Equal(new[] { -521, 0 }, Host.Command(first, out root, "Size", "SetText", "Huge"));
             Assert.Equal("Huge", Host.Value(Host.Find(root, "Size"), "Text"));

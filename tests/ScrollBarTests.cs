@@ -49,6 +49,11 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(true, Host.Value(scrollBar, "Horizontal Scroll Bar Standalone"));
             Assert.Equal(new Rectangle(0, 300, 17, 17), Host.Value(scrollBar, "Horizontal Scroll Top Left Arrow Rectangle"));
             Assert.Equal(new Rectangle(92, 300, 15, 17), Host.Value(scrollBar, "Horizontal Scroll Thumb Rectangle"));
+
+            scrollBar = Host.Child(Host.Load("<Element ControlType='ScrollBar' BoundingRectangle='0,300,200,17'>" +
+                "<RangeValuePattern Value='0' Minimum='0' Maximum='0' LargeChange='0' /></Element>"), 0);
+            Assert.Equal(0, Host.Value(scrollBar, "Horizontal Scroll Position"));
+            Assert.Equal(0, Host.Value(scrollBar, "Horizontal Scroll Page Size"));
         }
 
         [Theory]
