@@ -104,6 +104,12 @@ namespace Capture.Silverlight
          {
             lock (this)
             {
+               // Checked again under this lock, so two concurrent calls start one server.
+               if (serverThread != null)
+               {
+                  return;
+               }
+
                serverThread = new Thread(new ThreadStart(ListenForAndProcessMessages));
                serverThread.SetApartmentState(ApartmentState.MTA);
                serverThread.IsBackground = true;
@@ -123,8 +129,11 @@ namespace Capture.Silverlight
                waitForStopProcessingEventThread.Start();
 
                // Waits while still holding the lock, so a concurrent WaitForServerToShutDown
-               // blocks on the lock until the native server has started.
-               startedProcessingMessages.WaitOne();
+               // blocks on the lock until the native server has started, or until the server
+               // thread has ended without starting it.
+               while (!startedProcessingMessages.WaitOne(100) && serverThread.IsAlive)
+               {
+               }
             }
          }
       }
@@ -307,7 +316,6 @@ namespace Capture.Silverlight
                                        // Recorded so the server thread can rethrow it after the
                                        // join.
                                        processAMessageException = ex;
-                                       throw;
                                     }
                                  });
 
@@ -383,8 +391,8 @@ namespace Capture.Silverlight
       {
          try
          {
-            // If no process has this id, GetProcessById throws, the catch below swallows it and
-            // mainAppExitedEvent is never set.
+            // If no process has this id, GetProcessById throws, and the catch below takes the main
+            // app as exited.
             using (var process = Process.GetProcessById(mainAppProcessId))
             {
                if (process != null)
@@ -408,7 +416,9 @@ namespace Capture.Silverlight
             }
          }
          catch (Exception)
-         { }
+         {
+            mainAppExitedEvent.Set();
+         }
       }
 
       private void WaitForStopProcessingEvent()
