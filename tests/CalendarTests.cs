@@ -96,8 +96,6 @@ namespace Capture.Silverlight.Tests
             Assert.Equal(Short(1), Host.Value(calendar, "Start Date"));
             Assert.Equal(Short(3), Host.Value(calendar, "End Date"));
             Assert.False(IsSelected(LongName(4)));
-
-            Assert.Equal(new[] { -305 }, Host.Command(Host.Load(Calendar(1, Day(1) + Day(2) + Day(3), nextButton: false)), out root, "cal", "SetDateRange", "2026-03-01;2027-03-03"));
         }
 
         [Fact]

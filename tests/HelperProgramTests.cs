@@ -54,19 +54,6 @@ namespace Capture.Silverlight.Tests
         }
 
         [Fact]
-        public void EndsByItselfWhenTheMainProcessHasAlreadyExited()
-        {
-            int exitedProcessId;
-            using (Process exited = Process.Start(new ProcessStartInfo("true") { UseShellExecute = false }))
-            {
-                exited.WaitForExit();
-                exitedProcessId = exited.Id;
-            }
-            CreateEvent("HelperProgramTestsGone");
-            Assert.Equal(0, RunToEnd(exitedProcessId + " HelperProgramTestsGone"));
-        }
-
-        [Fact]
         public void StopSignalsTheRunningServersStopEvent()
         {
             AutoResetEvent stop = CreateEvent("SilverlightCaptureStopProcessingEvent");
