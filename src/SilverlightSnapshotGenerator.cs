@@ -101,20 +101,20 @@ namespace Capture.Silverlight
                     }
                 }
             }
-            catch (InvalidOperationException ex)
+            catch (InvalidOperationException)
             {
                 RootSilverlightElement = null;
             }
-            catch (COMException ex)
+            catch (COMException)
             {
                 RootSilverlightElement = null;
             }
             // new exception seen on some random environments
-            catch (ElementNotAvailableException ex)
+            catch (ElementNotAvailableException)
             {
                 RootSilverlightElement = null;
             }
-            catch (NoClickablePointException ex)
+            catch (NoClickablePointException)
             {
                 RootSilverlightElement = null;
             }
@@ -213,21 +213,21 @@ namespace Capture.Silverlight
                 }
             }
             // this exception seem to occur in some environments.
-            catch (InvalidOperationException ex)
+            catch (InvalidOperationException)
             {
                 throwException = true;
             }
             // COM Exceptions can occur when the target automation element is no longer available
-            catch (COMException ex)
+            catch (COMException)
             {
                 throwException = true;
             }
             // new exception seen on some random environments
-            catch (ElementNotAvailableException ex)
+            catch (ElementNotAvailableException)
             {
                 throwException = true;
             }
-            catch (NoClickablePointException ex)
+            catch (NoClickablePointException)
             {
                 throwException = true;
             }
@@ -384,7 +384,7 @@ namespace Capture.Silverlight
                                     AutomationElement rootFirefoxElement = AutomationElement.FromHandle(rootWindowHandleInfo.WindowHandle);
                                     foundFirefoxElement = FindActiveFirefoxContentElement(rootFirefoxElement);
                                 }
-                                catch (InvalidOperationException ex)
+                                catch (InvalidOperationException)
                                 { }
                             }
                         }
@@ -413,7 +413,7 @@ namespace Capture.Silverlight
                                 }
                             }
                         }
-                        catch (InvalidOperationException ex)
+                        catch (InvalidOperationException)
                         { }
                     }
                 }
@@ -507,7 +507,7 @@ namespace Capture.Silverlight
                 {
                     rootAutomationElement = AutomationElement.FromHandle(windowHandle);
                 }
-                catch (ElementNotAvailableException ex)
+                catch (ElementNotAvailableException)
                 { }
                 catch (Exception ex)
                 {
@@ -515,17 +515,17 @@ namespace Capture.Silverlight
                 }
             });
 
-            Thread threadStart = new Thread(startFromHandleThread);
-            threadStart.IsBackground = true;
-            threadStart.Name = "GetAutomationElementFromWindowHandleThread";
-            threadStart.SetApartmentState(ApartmentState.MTA);
-            threadStart.Start();
+            Thread fromHandleThread = new Thread(startFromHandleThread);
+            fromHandleThread.IsBackground = true;
+            fromHandleThread.Name = "GetAutomationElementFromWindowHandleThread";
+            fromHandleThread.SetApartmentState(ApartmentState.MTA);
+            fromHandleThread.Start();
             // On timeout the thread is aborted and null is returned, whatever the thread may have
             // assigned.
-            if (!threadStart.Join(5000))
+            if (!fromHandleThread.Join(5000))
             {
                 // handle the case if the automation framework is hung. If it times out we can't get the AutomationElement; so abort.
-                threadStart.Abort();
+                fromHandleThread.Abort();
                 rootAutomationElement = null;
             }
             else if (fromHandleException != null)
