@@ -169,7 +169,7 @@ namespace Capture.Silverlight
                 {
                     CaptureConfiguration.UpdateControlCommand(captureConfigHandle, commandInfo,
                                             "NoOp", "Click", "STRING");
-                    hResult = -521;
+                    hResult = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
                 }
             }
             catch (InvalidOperationException)
@@ -239,7 +239,7 @@ namespace Capture.Silverlight
                 {
                     CaptureConfiguration.UpdateControlCommand(captureConfigHandle, commandInfo,
                                             "NoOp", commandInfo.Name, "STRING");
-                    hResult = -521;
+                    hResult = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
                 }
             }
             catch (InvalidOperationException)

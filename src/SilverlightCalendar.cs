@@ -14,7 +14,7 @@ namespace Capture.Silverlight
    /// </summary>
    internal class SilverlightCalendar : SilverlightElement
    {
-      private const int CompositeNotFullyPopulated = -521;
+      private const int CompositeNotFullyPopulated = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
       private const int SilverlightOperationFailed = -302;
       private const int RangeDidNotMatch = -305;
 

@@ -162,7 +162,7 @@ namespace Capture.Silverlight {
 					
 						if (handled) {
 							CaptureConfiguration.UpdateControlCommand(captureConfigHandle, cci, "NoOp", cci.Name, "STRING");
-							result = -521;
+							result = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
 						}
 
 						if (result != 0) {	// Stop the loop once the command was handled or an error is encountered

@@ -61,7 +61,7 @@ namespace Capture.Silverlight
                                         controlCommand.Name, "STRING");
 
                                     // we don't need to have the control get stimuluses to this particular Control Command playback
-                                    errorCode = -521;
+                                    errorCode = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
                                 }
                                 catch (System.InvalidOperationException)
                                 {

@@ -191,7 +191,7 @@ namespace Capture.Silverlight
 					{
 						if (retrieveLatest)
 						{
-							retVal = -521;
+							retVal = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
 						}
 					}
 					// Break out of control command loop if we encountered any error.

@@ -42,15 +42,15 @@ namespace Capture.Silverlight
                             }
                             catch (ArgumentNullException)
                             {
-                                errorCode = -315;
+                                errorCode = ErrorCodes.CAPTURE_ERROR_SETVALUE_INVALID_VALUE;
                             }
                             catch (FormatException)
                             {
-                                errorCode = -315;
+                                errorCode = ErrorCodes.CAPTURE_ERROR_SETVALUE_INVALID_VALUE;
                             }
                             catch (OverflowException)
                             {
-                                errorCode = -315;
+                                errorCode = ErrorCodes.CAPTURE_ERROR_SETVALUE_INVALID_VALUE;
                             }
 
                             // try to set value
@@ -70,20 +70,20 @@ namespace Capture.Silverlight
                                             "SetValue", "STRING");
 
                                         // we don't need to have the control get stimuluses to this particular Control Command playback
-                                        errorCode = -521;
+                                        errorCode = ErrorCodes.CAPTURE_SUCCESSFUL_HANDLED_UPDATE_CONFIG;
                                     }
                                     catch (ArgumentOutOfRangeException)
                                     {
-                                        errorCode = -313;
+                                        errorCode = ErrorCodes.CAPTURE_ERROR_SETVALUE_OUT_OF_RANGE;
                                     }
                                     catch (Exception)
                                     {
-                                        errorCode = -314;
+                                        errorCode = ErrorCodes.CAPTURE_ERROR_FAILED_SETVALUE;
                                     }
                                 }
                                 else
                                 {
-                                    errorCode = -314;
+                                    errorCode = ErrorCodes.CAPTURE_ERROR_FAILED_SETVALUE;
                                 }
                             }
 
