@@ -19,12 +19,12 @@ namespace Capture.Silverlight
                 // int.Parse throws on a non-numeric argument, so the process ends before the
                 // server starts.
                 int processId = int.Parse(args[0]);
-                string stopProcessingEventHandle = args[1];
+                string startEventName = args[1];
                 SilverlightCaptureServer server = new SilverlightCaptureServer(processId);
                 server.Start();
 
                 // signal back to main process that the capture server started so the main process can stop waiting for it
-                IntPtr startEventPtr = NativeUtils.OpenEvent(0x100002u, false, stopProcessingEventHandle);
+                IntPtr startEventPtr = NativeUtils.OpenEvent(0x100002u, false, startEventName);
                 if (startEventPtr != IntPtr.Zero)
                 {
                     try

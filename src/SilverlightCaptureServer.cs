@@ -230,10 +230,10 @@ namespace Capture.Silverlight
 
             var captureModule = new DNETCaptureModule();
 
-            var silverlightCaptureModule = new ArrayList();
-            silverlightCaptureModule.Add(new SilverlightCaptureModuleWrapper(dllPath));
+            var captureModuleWrappers = new ArrayList();
+            captureModuleWrappers.Add(new SilverlightCaptureModuleWrapper(dllPath));
 
-            captureModule.SetOverrideCaptureModuleWrappers(silverlightCaptureModule);
+            captureModule.SetOverrideCaptureModuleWrappers(captureModuleWrappers);
 
             // A non-zero result skips the native start entirely and the thread simply ends.
             processMessageReturnValue = captureModule.SetDllPath(dllPath);

@@ -187,15 +187,15 @@ namespace Capture.Silverlight
                 var currentRow = -1;
                 var currentColumn = -1;
 
-                var currentRowHasNotBeenFound = false;
+                var currentRowHasBeenFound = false;
                 var numberOfColumnsInRow = 0;
-                var continueLoop = false;
+                var firstRowCounted = false;
                 var loopIndex = 0;
 
                 foreach( var row in rows )
                 {
                     var cellChildren = new List<SilverlightElement>( row.Cells );
-                    if( ( this.selectedCellRuntimeId != null ) && !currentRowHasNotBeenFound )
+                    if( ( this.selectedCellRuntimeId != null ) && !currentRowHasBeenFound )
                     {
                         foreach( var cellChild in cellChildren )
                         {
@@ -204,7 +204,7 @@ namespace Capture.Silverlight
                                 var cellRuntimeId = cellChild.ElementInfo.AutomationElement.GetRuntimeId();
                                 if( SilverlightElement.EqualRuntimeIds( this.selectedCellRuntimeId, cellRuntimeId ) )
                                 {
-                                    currentRowHasNotBeenFound = true;
+                                    currentRowHasBeenFound = true;
                                     var cellRowIndex = cellChild.GetProperty( "Row Index" );
                                     var cellColumnIndex = cellChild.GetProperty( "Column Index" );
 
@@ -220,10 +220,10 @@ namespace Capture.Silverlight
                             }
                         }
                     }
-                    if( !continueLoop )
+                    if( !firstRowCounted )
                     {
                         numberOfColumnsInRow = cellChildren.Count;
-                        continueLoop = true;
+                        firstRowCounted = true;
                     }
                     row.Index = loopIndex;
                     row.CaptureGridHostedProperties( this );
@@ -431,9 +431,9 @@ namespace Capture.Silverlight
                     matchRowCondition = ( SilverlightElement childRow ) =>
                     {
                         var foundMatch = false;
-                        var silverlightElement = childRow.FindFirstChild( ( SilverlightElement phi ) =>
+                        var silverlightElement = childRow.FindFirstChild( ( SilverlightElement se ) =>
                         {
-                            return ( phi.GetArchetype() == "GridLeftHeaderItem" );
+                            return ( se.GetArchetype() == "GridLeftHeaderItem" );
                         }
                         );
                         if( silverlightElement != null )

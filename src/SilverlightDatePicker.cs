@@ -75,8 +75,8 @@ namespace Capture.Silverlight
                 this.AddSupportedControlCommand( "SetDate" );
                 this.AddSupportedControlCommand( "SetTime" );
                 this.AddSupportedControlCommand( "SetDateTime" );
-                var io_relativeControlCommands = CaptureConfiguration.GetControlCommandInfo( this.controlID, captureConfigHandle );
-                foreach( ControlCommandInfo requestableCommand in io_relativeControlCommands )
+                var relativeControlCommands = CaptureConfiguration.GetControlCommandInfo( this.controlID, captureConfigHandle );
+                foreach( ControlCommandInfo requestableCommand in relativeControlCommands )
                 {
                     var shouldSetDate = requestableCommand.Name == "SetDate";
                     var shouldSetDateTime = requestableCommand.Name == "SetDateTime";

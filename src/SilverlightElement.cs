@@ -315,12 +315,12 @@ namespace Capture.Silverlight
 				}
 			}
 
-			System.Drawing.Rectangle srcr = ScreenRelativeRectangle;
+			System.Drawing.Rectangle clientRectangle = ScreenRelativeRectangle;
 			bool shrinkChild = false;
 
 			if (null != vScrollBar && vScrollBar.TouchesBorder(ScreenRelativeRectangle))
 			{
-				srcr.Width -= vScrollBar.ScreenRelativeRectangle.Width;
+				clientRectangle.Width -= vScrollBar.ScreenRelativeRectangle.Width;
 				this.VerticalScrollBar = vScrollBar.VerticalScrollBar;
 				this.VerticalScrollBar.IsStandaloneControl = false;
 				AdoptChildren(vScrollBar);
@@ -329,7 +329,7 @@ namespace Capture.Silverlight
 
 			if (null != hScrollBar && hScrollBar.TouchesBorder(ScreenRelativeRectangle))
 			{
-				srcr.Height -= hScrollBar.ScreenRelativeRectangle.Height;
+				clientRectangle.Height -= hScrollBar.ScreenRelativeRectangle.Height;
 				this.HorizontalScrollBar = hScrollBar.HorizontalScrollBar;
 				this.HorizontalScrollBar.IsStandaloneControl = false;
 				AdoptChildren(hScrollBar);
@@ -340,7 +340,7 @@ namespace Capture.Silverlight
 			{
 				AddUpdateScrollBarProperties();
 				RemoveProperty("Screen Relative Client Rectangle");
-				AddProperty("Screen Relative Client Rectangle", false, srcr);
+				AddProperty("Screen Relative Client Rectangle", false, clientRectangle);
 			}
 
 			// Capture any windows and make sure they are within us.
@@ -428,13 +428,13 @@ namespace Capture.Silverlight
 
 		protected IEnumerable<SilverlightElement> ApplyToAllDescendantsByCriteria(SilverlightElementActionFn actionFn, Predicate<SilverlightElement> shouldApplyFn, int maxDepth)
 		{
-			ShouldApplyFn psamFn = delegate(SilverlightElement silverlightElement, ref bool continueChildDescent)
+			ShouldApplyFn descendingShouldApplyFn = delegate(SilverlightElement silverlightElement, ref bool continueChildDescent)
 			{
 				continueChildDescent = true;
 				return shouldApplyFn(silverlightElement);
 			};
 
-			IEnumerable<SilverlightElement> ret = ApplyToAllDescendantsByCriteria(actionFn, psamFn, maxDepth);
+			IEnumerable<SilverlightElement> ret = ApplyToAllDescendantsByCriteria(actionFn, descendingShouldApplyFn, maxDepth);
 
 			return ret;
 		}
@@ -1029,11 +1029,11 @@ namespace Capture.Silverlight
 			sb.Append(elementInfo.WindowHandleInfo.WindowHandle.ToString());
 
 			int[] runtimeIds = elementInfo.AutomationElement.GetRuntimeId();
-			int tid = runtimeIds.Length;
-			if (tid > 0)
+			int runtimeIdCount = runtimeIds.Length;
+			if (runtimeIdCount > 0)
 			{
 				sb.Append(":");
-				for (int ii = 0; ii < tid; ii++)
+				for (int ii = 0; ii < runtimeIdCount; ii++)
 				{
 					sb.Append(runtimeIds[ii].ToString());
 					if (ii != runtimeIds.Length - 1)

@@ -100,9 +100,9 @@ namespace Capture.Silverlight
         {
             get
             {
-                List<SilverlightElement> childControls = new List<SilverlightElement>();
+                List<SilverlightElement> cells = new List<SilverlightElement>();
 
-                return childControls;
+                return cells;
             }
         }
 
