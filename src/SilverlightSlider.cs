@@ -74,7 +74,7 @@ namespace Capture.Silverlight
                             double valueToSet = -1;
                             try
                             {
-                                valueToSet = double.Parse (valueStr.ToString ());
+                                valueToSet = double.Parse (valueStr);
                             }
                             catch (ArgumentNullException) { result = DNET2.ErrorCodes.CAPTURE_ERROR_SETVALUE_INVALID_VALUE; }
                             catch (FormatException) { result = DNET2.ErrorCodes.CAPTURE_ERROR_SETVALUE_INVALID_VALUE; }
