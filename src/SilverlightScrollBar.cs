@@ -189,10 +189,10 @@ namespace Capture.Silverlight
                             childParts.RemoveAt (0);
                         }
 
-                        SilverlightElement pgUpRight = null;
+                        SilverlightElement pgDownRight = null;
                         if (childParts.Count > 0)
                         {
-                            pgUpRight = childParts [0];
+                            pgDownRight = childParts [0];
                             childParts.RemoveAt (0);
                         }
 
@@ -248,13 +248,13 @@ namespace Capture.Silverlight
                             sbMixin.PageUpLeftRegionEnabled = false;
                         }
 
-                        if (pgUpRight != null)
+                        if (pgDownRight != null)
                         {
-                            sbMixin.PageDownRightRegionRectangle = pgUpRight.ScreenRelativeRectangle;
-                            sbMixin.PageDownRightRegionVisible = pgUpRight.IsVisible &&
-                                pgUpRight.ScreenRelativeRectangle.Width > 0 &&
-                                pgUpRight.ScreenRelativeRectangle.Height > 0;
-                            sbMixin.PageDownRightRegionEnabled = pgUpRight.IsEnabled;
+                            sbMixin.PageDownRightRegionRectangle = pgDownRight.ScreenRelativeRectangle;
+                            sbMixin.PageDownRightRegionVisible = pgDownRight.IsVisible &&
+                                pgDownRight.ScreenRelativeRectangle.Width > 0 &&
+                                pgDownRight.ScreenRelativeRectangle.Height > 0;
+                            sbMixin.PageDownRightRegionEnabled = pgDownRight.IsEnabled;
                         }
                         else
                         {

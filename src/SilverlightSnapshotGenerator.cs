@@ -140,7 +140,7 @@ namespace Capture.Silverlight
             int returnVal = Defines.CAPRETURN_OK;
 
             SilverlightElement silverlightElement = null;
-            bool throwException = false;
+            bool exceptionCaught = false;
 
             try
             {
@@ -215,27 +215,27 @@ namespace Capture.Silverlight
             // this exception seem to occur in some environments.
             catch (InvalidOperationException)
             {
-                throwException = true;
+                exceptionCaught = true;
             }
             // COM Exceptions can occur when the target automation element is no longer available
             catch (COMException)
             {
-                throwException = true;
+                exceptionCaught = true;
             }
             // new exception seen on some random environments
             catch (ElementNotAvailableException)
             {
-                throwException = true;
+                exceptionCaught = true;
             }
             catch (NoClickablePointException)
             {
-                throwException = true;
+                exceptionCaught = true;
             }
 
             // silverlightElement is still null when the failure happened before or inside
             // creation. Returning a restart lets the parent keep its other children, while at the
             // top level GenerateSnapshot drops the root.
-            if (throwException)
+            if (exceptionCaught)
             {
                 if (parentSilverlightElement != null)
                 {
