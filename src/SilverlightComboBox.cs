@@ -303,14 +303,14 @@ namespace Capture.Silverlight {
 					if (list != null) {
 						if (list.ScreenRelativeRectangle.Left < clientOrVisibleScreenRect.Left || list.ScreenRelativeRectangle.Left > clientOrVisibleScreenRect.Left + LISTBOXITEMPADDING) { // Pixel fudging
 							if (!vScrollable) {		// Detaching up above - can't depend on having AutomationElements
-								int interStepTop = clientOrVisibleScreenRect.Top + 2;
+								int interStepTop = clientOrVisibleScreenRect.Top + LISTBOXITEMPADDING;
 								foreach (CaptureElement ce in childControls) {
 									SilverlightListItem sli = ce as SilverlightListItem;
 									if (sli != null) {
 										Rectangle itemRectangle = (Rectangle) sli.GetProperty("Screen Relative Rectangle").PropertyValue;
 
 										// Stack the items below each other, aligned to the left of the visible list area
-										itemRectangle = new Rectangle(clientOrVisibleScreenRect.Left + 2, interStepTop, itemRectangle.Width, itemRectangle.Height);
+										itemRectangle = new Rectangle(clientOrVisibleScreenRect.Left + LISTBOXITEMPADDING, interStepTop, itemRectangle.Width, itemRectangle.Height);
 
 										sli.RemoveProperty("Screen Relative Rectangle");
 										sli.AddProperty("Screen Relative Rectangle", false, itemRectangle);
