@@ -1029,11 +1029,10 @@ namespace Capture.Silverlight
 			sb.Append(elementInfo.WindowHandleInfo.WindowHandle.ToString());
 
 			int[] runtimeIds = elementInfo.AutomationElement.GetRuntimeId();
-			int runtimeIdCount = runtimeIds.Length;
-			if (runtimeIdCount > 0)
+			if (runtimeIds.Length > 0)
 			{
 				sb.Append(":");
-				for (int ii = 0; ii < runtimeIdCount; ii++)
+				for (int ii = 0; ii < runtimeIds.Length; ii++)
 				{
 					sb.Append(runtimeIds[ii].ToString());
 					if (ii != runtimeIds.Length - 1)
